@@ -263,7 +263,6 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public string tag => gameObject.tag;
 
         public bool CompareTag(string tag) { return gameObject.tag == tag; }
         public T GetComponent<T>() where T : Component { return gameObject.GetComponent<T>(); }
