@@ -154,6 +154,18 @@ public class GameScene
         Frame();
     }
 
+    /// <summary>A drag, then frames until the whole volley has left the launch point.</summary>
+    public Ball[] Launch(Vector3 from, Vector3 to)
+    {
+        Drag(from, to);
+        Ball[] balls;
+        while ((balls = UnityEngine.Object.FindObjectsOfType<Ball>()).Length < ballManager.numBalls)
+        {
+            Frame();
+        }
+        return balls;
+    }
+
     public void Hit(GameObject target, Ball ball)
     {
         target.SendMessage("OnCollisionEnter2D", new Collision2D(ball.GetComponent<Collider2D>()));
@@ -169,5 +181,15 @@ public class GameScene
     {
         ball.transform.position = new Vector3(Math.Clamp(ball.transform.position.x, -2.9f, 2.9f), floor.transform.position.y);
         ball.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D(floor));
+    }
+
+    /// <summary>Every ball lands, then a second passes for the next row to push in.</summary>
+    public void EndRound(Ball[] balls)
+    {
+        foreach (Ball ball in balls)
+        {
+            Land(ball);
+        }
+        Run(1f);
     }
 }

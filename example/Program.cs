@@ -19,12 +19,7 @@ public static class Program
             scene.blockManager.printArr();
 
             // Dragging down and to one side aims the volley up and to the other.
-            scene.Drag(new Vector3(0f, 0f), new Vector3(round % 3 - 1, -3f));
-            Ball[] balls;
-            while ((balls = UnityEngine.Object.FindObjectsOfType<Ball>()).Length < scene.ballManager.numBalls)
-            {
-                scene.Frame();
-            }
+            Ball[] balls = scene.Launch(new Vector3(0f, 0f), new Vector3(round % 3 - 1, -3f));
             foreach (Ball ball in balls)
             {
                 Block block = UnityEngine.Object.FindObjectsOfType<Block>().OrderBy(b => b.health).FirstOrDefault();
@@ -57,11 +52,7 @@ public static class Program
                 Console.WriteLine("  fast forward");
             }
 
-            foreach (Ball ball in balls)
-            {
-                scene.Land(ball);
-            }
-            scene.Run(1f);
+            scene.EndRound(balls);
         }
 
         GameoverScreen screen = scene.gameManager.gameoverScreen.GetComponent<GameoverScreen>();
