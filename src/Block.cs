@@ -53,7 +53,8 @@ public class Block : MonoBehaviour
 
     private void OnCollisionEnter2D(Collision2D collision)
     {
-        if (collision.collider.CompareTag("Ball"))
+        // A block already at 0 waits for Destroy; a second contact in the same step changes nothing.
+        if (collision.collider.CompareTag("Ball") && health > 0)
         {
             // The sound plays only when this hit leaves the block alive, because a block at health
             // 1 is destroyed later in this same call.

@@ -19,6 +19,7 @@ public class ExtraBallPickup : MonoBehaviour {
     public BlockManager blockManager;
 
     public GameObject pickupExplosion;
+    bool isDestroyed; //Set by SelfDestruct, so a second contact in the same step changes nothing
 
     // Use this for initialization
     void Start () {
@@ -68,6 +69,10 @@ public class ExtraBallPickup : MonoBehaviour {
 
     private void OnTriggerEnter2D(Collider2D collision)
     {
+        if (isDestroyed)
+        {
+            return;
+        }
 
         if (collision.GetComponent<Collider2D>().CompareTag("Ball")) 
         {
@@ -92,6 +97,7 @@ public class ExtraBallPickup : MonoBehaviour {
 
     public void SelfDestruct()
     {
+        isDestroyed = true;
         blockManager.RemoveBlockFromArrayList(transform.parent.gameObject);
         Destroy(transform.parent.gameObject);
     }
