@@ -325,7 +325,7 @@ public class BlockManager : MonoBehaviour {
         }
         else
         {
-            blockGrid[yCoordinate, xCoordinate] = 0;
+            blockGrid[yCoordinate, xCoordinate] = EMPTY_BLOCK;
         }
     }
 
@@ -351,7 +351,7 @@ public class BlockManager : MonoBehaviour {
 
         // The cell is cleared before the object leaves the list, so later spawns treat it as
         // empty.
-        blockGrid[yCoordinate, xCoordinate] = 0;
+        blockGrid[yCoordinate, xCoordinate] = EMPTY_BLOCK;
         blockArray.Remove(block);
     }
 
