@@ -40,26 +40,26 @@ public class ExtraBallPickup : MonoBehaviour {
     IEnumerator PlayAnimation()
     {
         startTime = Time.time;
-        Vector3 startPosition = transform.localScale;
+        Vector3 startScale = transform.localScale;
         // With base scale 1 and deflection 0.1, the scale pulses between 0.9 and 1.1.
-        Vector3 endPosition = new Vector3(transform.localScale.x + 2 * deflectionAmount, transform.localScale.y + 2 * deflectionAmount, 1);
+        Vector3 endScale = new Vector3(transform.localScale.x + 2 * deflectionAmount, transform.localScale.y + 2 * deflectionAmount, 1);
 
-        float journeyLength = Vector3.Distance(startPosition, endPosition);
+        float journeyLength = Vector3.Distance(startScale, endScale);
 
         while (true)
         {
             float distCovered = (Time.time - startTime) * speed;
             float fracJourney = distCovered / journeyLength;
 
-            transform.localScale = Vector3.Lerp(startPosition, endPosition, fracJourney);
+            transform.localScale = Vector3.Lerp(startScale, endScale, fracJourney);
 
             // Swapping ends and restarting the clock makes the scale ping-pong. The loop only ends
             // when the object is destroyed.
             if (fracJourney >= 1)
             {
-                Vector3 swap = startPosition;
-                startPosition = endPosition;
-                endPosition = swap;
+                Vector3 swap = startScale;
+                startScale = endScale;
+                endScale = swap;
 
                 startTime = Time.time;
             }
