@@ -390,11 +390,9 @@ public class BlockManager : MonoBehaviour {
 
         Vector2 targetPosCoord = new Vector2(x, y);
         float maxDistance = 0.01f; //Tolerance for floating point comparison
-        int index = 0;
         foreach (GameObject i in blockArray)
         {
             Vector2 blockPosition = i.GetComponent<Rigidbody2D>().position;
-            index++;
             if(Vector2.Distance(blockPosition, -targetPosCoord) < maxDistance)
             {
                 return i;
