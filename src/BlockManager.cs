@@ -414,12 +414,12 @@ public class BlockManager : MonoBehaviour {
     {
         for(int i = 0; i < numBlocks_Y; i++)
         {
-            string temp = string.Empty;
+            string rowText = string.Empty;
             for(int j = 0; j < numBlocks_X; j++)
             {
-                temp += blockGrid[i, j] + " ";
+                rowText += blockGrid[i, j] + " ";
             }
-            Debug.Log(temp);
+            Debug.Log(rowText);
         }
     }
 }
